@@ -8,7 +8,6 @@ using Workbook = Microsoft.Office.Interop.Excel.Workbook;
 using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;
 using Microsoft.Office.Interop.Excel;
 using Marshal = System.Runtime.InteropServices.Marshal;
-using VBOffice;
 using System.Linq;
 using Microsoft.VisualBasic;
 
@@ -178,8 +177,8 @@ namespace OnDocOffice
             }
             string suchstring = erg;
 
-            // Each "\r" or "\r\n" is first collapsed to a single '#', and the second loop then
-            // turns every '#' into "\n". A cell therefore only ever receives line-feed breaks.
+            // Each "\r" or "\r\n" is collapsed to a single "\n". A cell therefore only ever
+            // receives line-feed breaks.
             int index = suchstring.IndexOf('\r');
 
             while (index >= 0)
@@ -187,20 +186,12 @@ namespace OnDocOffice
 
 
 
-                erg = erg.Substring(0, index) + '#' + erg.Substring(index + 1);
+                erg = erg.Substring(0, index) + '\n' + erg.Substring(index + 1);
                 if (index + 1 < erg.Length && erg[index + 1] == '\n')
                 { erg = erg.Substring(0, index + 1) + erg.Substring(index + 2); }
                 suchstring = erg;
                 index = suchstring.IndexOf('\r');
 
-            }
-            index = erg.IndexOf('#');
-
-            while (index >= 0)
-            {
-
-                erg = erg.Substring(0, index) + '\n' + erg.Substring(index + 1);
-                index = erg.IndexOf('#');
             }
 
             return erg;

@@ -139,6 +139,7 @@ namespace OnDocOffice
             {
                 word.Visible = true;
                 word.Activate();
+                worddoc = word.ActiveDocument;
 
             }
 
@@ -245,13 +246,12 @@ namespace OnDocOffice
         public string convert_wordfelder(string x)
         {
             string output = x;
-            // Every CR, or CR followed by LF, becomes one "#", and each "#" then becomes a
-            // vertical tab, which Word treats as a manual line break. Any "#" already in the input
-            // also turns into a line break. For example "a\r\nb" gives "a\vb".
+            // Every CR, or CR followed by LF, becomes one vertical tab, which Word treats as a
+            // manual line break. For example "a\r\nb" gives "a\vb".
             int loc = Strings.InStr(output, Conversions.ToString('\r'), CompareMethod.Binary);
             while (loc > 0)
             {
-                output = Strings.Left(output, loc - 1) + "#" + Strings.Right(output, Strings.Len(output) - loc);
+                output = Strings.Left(output, loc - 1) + "\v" + Strings.Right(output, Strings.Len(output) - loc);
                 // After the CR at loc has been replaced, the character at loc+1 is the one that
                 // followed it. A LF there is dropped so CRLF yields a single break.
                 if (Strings.Mid(output, loc + 1, 1) == Conversions.ToString('\n'))
@@ -259,14 +259,6 @@ namespace OnDocOffice
                     output = Strings.Left(output, loc) + Strings.Right(output, Strings.Len(output) - loc - 1);
                 }
                 loc = Strings.InStr(output, Conversions.ToString('\r'), CompareMethod.Binary);
-            }
-
-            loc = Strings.InStr(output, "#");
-
-            while (loc > 0)
-            {
-                output = Strings.Left(output, loc - 1) + "\v" + Strings.Right(output, Strings.Len(output) - loc);
-                loc = Strings.InStr(output, "#");
             }
 
 
@@ -306,6 +298,11 @@ namespace OnDocOffice
             word.ActiveWindow.ActivePane.View.SeekView = Word.WdSeekView.wdSeekMainDocument;
 
 
+        }
+
+        void set_headerbookmark()
+        {
+            word.ActiveDocument.Bookmarks.Add("Kopfzeile", word.Selection.Range);
         }
 
         void HeaderFooterAnzeigen()
@@ -728,7 +725,7 @@ namespace OnDocOffice
                                         ul = JsonConvert.DeserializeObject<string>(get_unterschrift(docdata.Unterschrift_Links));
 
 
-                                    if (ul != "")
+                                    if (!string.IsNullOrEmpty(ul))
                                     {
                                         MemoryStream memory_stream = new MemoryStream(Convert.FromBase64String(ul));
                                         System.Drawing.Image image = System.Drawing.Image.FromStream(memory_stream);
@@ -748,7 +745,7 @@ namespace OnDocOffice
                                     { ur = JsonConvert.DeserializeObject<string>(get_unterschrift(docdata.Unterschrift_Rechts)); }
 
 
-                                    if (ur != "")
+                                    if (!string.IsNullOrEmpty(ur))
                                     {
                                         MemoryStream memory_stream = new MemoryStream(Helper.EncodeExtensions.DecodeBase642ByteArray(ur));
                                         System.Drawing.Image image = System.Drawing.Image.FromStream(memory_stream);
