@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using DocumentFormat.OpenXml.Packaging;
+using Npgsql;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 
 // The tests' templates, the database and the signature service stand-in, started once in-process.
@@ -24,6 +25,30 @@ static class Files
     public static string SignatureUri => signatures.Value;
 
     public static string Data(string name) => Path.Combine(Path.GetDirectoryName(new Uri(typeof(Files).Assembly.CodeBase).LocalPath), "data", name);
+
+    // Runs the SQL with the values as parameters @p0, @p1, ... and gives the first column of the first row.
+    public static object Sql(string sql, params object[] values)
+    {
+        using (var connection = new NpgsqlConnection(Db))
+        using (var command = new NpgsqlCommand(sql, connection))
+        {
+            for (int i = 0; i < values.Length; i++)
+                command.Parameters.AddWithValue("p" + i, values[i]);
+            connection.Open();
+            return command.ExecuteScalar();
+        }
+    }
+
+    // What the action prints on standard output.
+    public static string Output(Action action)
+    {
+        var output = new StringWriter();
+        var before = Console.Out;
+        Console.SetOut(output);
+        try { action(); }
+        finally { Console.SetOut(before); }
+        return output.ToString();
+    }
 
     public static string TempDir()
     {
