@@ -117,7 +117,7 @@ namespace Microsoft.Office.Interop.Word
         Range Start()
         {
             var paragraph = Doc.Body.Descendants<W.Paragraph>().First();
-            int index = paragraph.ParagraphProperties == null ? 0 : 1;
+            int index = Word.Range.LineStart(paragraph);
             return new Range(this, paragraph, index, index);
         }
 
@@ -150,7 +150,14 @@ namespace Microsoft.Office.Interop.Word
             End = end;
         }
 
-        public void Select() => Document.Selection.At = new Range(Document, Paragraph, Start, End);
+        // A selection that moves takes the font of where it lands.
+        public void Select()
+        {
+            Document.Selection.At = new Range(Document, Paragraph, Start, End);
+            Document.Selection.Font = new Font();
+        }
+
+        internal static int LineStart(W.Paragraph paragraph) => paragraph.ParagraphProperties == null ? 0 : 1;
     }
 
     public class Selection
@@ -166,7 +173,7 @@ namespace Microsoft.Office.Interop.Word
 
         public Range Range => new Range(At.Document, At.Paragraph, At.Start, At.End);
 
-        public Font Font { get; private set; } = new Font();
+        public Font Font { get; internal set; } = new Font();
 
         public ParagraphFormat ParagraphFormat => new ParagraphFormat(At.Paragraph);
 
@@ -178,7 +185,7 @@ namespace Microsoft.Office.Interop.Word
         {
             if (Equals(Unit, WdUnits.wdStory))
                 At = At.Document.Range(ref Unit, ref Extend);
-            At.Start = At.Paragraph.ParagraphProperties == null ? 0 : 1;
+            At.Start = Range.LineStart(At.Paragraph);
             if (!Equals(Extend, WdMovementType.wdExtend))
                 At.End = At.Start;
         }
@@ -206,8 +213,6 @@ namespace Microsoft.Office.Interop.Word
             At.Paragraph.InsertAt(run, At.End);
             At.Start = ++At.End;
         }
-
-        internal void Moved() => Font = new Font();
     }
 
     public class Font
@@ -282,11 +287,10 @@ namespace Microsoft.Office.Interop.Word
         // The selection stands just inside the bookmark's start.
         public void Select()
         {
-            var start = bookmark.BookmarkStart.Element;
-            var paragraph = (W.Paragraph)start.Parent;
-            int index = paragraph.ChildElements.ToList().IndexOf(start) + 1;
-            new Range(document, paragraph, index, index).Select();
-            document.Selection.Moved();
+            var start = bookmark.BookmarkStart;
+            var owner = start.OwnerParagraph;
+            int index = owner.Items.IndexOf(start) + 1;
+            new Range(document, (W.Paragraph)owner.Element, index, index).Select();
         }
     }
 
