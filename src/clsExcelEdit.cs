@@ -216,101 +216,127 @@ namespace OnDocOffice
             Start_Application();
 
 
-            workBook = excel.Workbooks.Open(tempdokument);
-
-            // Every field is written once per sheet. The names are resolved workbook-wide, so
-            // later passes overwrite the same cells.
-            foreach (Worksheet worksheet in workBook.Sheets)
+            try
             {
-                worksheet.Activate();
+                workBook = excel.Workbooks.Open(tempdokument);
 
-                foreach (clsDocValue c in docdata.DocValues)
-                {
-
-                    try
-                    {
-                        // Cursor fields only select their named cell and write no value. A missing
-                        // name is skipped.
-                        if (c.TMBeginn == "TGEDKCursor" || c.TMBeginn == "TGEDKCursorB" || c.FieldName == "TGEDKCursor" || c.FieldName == "TGEDKCursorB")
-                        {
-                            try
-                            {
-
-                                excel.Range[workBook.Names.Item(c.FieldName).NameLocal].Select();
-                            }
-                            catch
-                            {
-                                continue;
-                            }
-                            continue;
-                        }
-                        // Fields with no matching workbook name throw here, and the empty catch
-                        // below skips them silently.
-                        excel.Range[workBook.Names.Item(c.FieldName).NameLocal].Select();
-
-
-                        excel.ActiveCell.FormulaR1C1 = convert_excel(c.Value);
-
-                    }
-                    catch
-                    { }
-                }
-
-                i += 1;
-            }
-
-            if (docdata.Barcode)
-            {
-                // This requires dokumentid to have at least 22 characters. Characters 7–22 are the
-                // part that gets encoded.
-                string barcode = Bar25I(dokumentid.Substring(6, 16));
+                // Every field is tried once per sheet. Only a name on the active sheet can be
+                // selected, so each cell is written in its own sheet's pass.
                 foreach (Worksheet worksheet in workBook.Sheets)
                 {
                     worksheet.Activate();
-                    int j = 0;
-                    // Interop collections are 1-based, so the index runs from 1 to Count.
-                    for (j = 1; j <= workBook.Names.Count; j++)
+
+                    foreach (clsDocValue c in docdata.DocValues)
                     {
-                        string namestring = workBook.Names.Item(j).NameLocal;
-                        // Names starting with TGEDKBC receive the barcode text and the barcode
-                        // font. If the font cannot be set, the text is kept.
-                        if (namestring.StartsWith("TGEDKBC", StringComparison.Ordinal))
+
+                        try
                         {
-                            excel.Range[excel.Names.Item(namestring).NameLocal].Select();
-                            excel.ActiveCell.FormulaR1C1 = barcode;
-                            try
+                            // Cursor fields only select their named cell and write no value. A missing
+                            // name is skipped.
+                            if (c.TMBeginn == "TGEDKCursor" || c.TMBeginn == "TGEDKCursorB" || c.FieldName == "TGEDKCursor" || c.FieldName == "TGEDKCursorB")
                             {
-                                excel.Selection.Characters.Font.Name = docdata.barcode_font;
+                                try
+                                {
+
+                                    excel.Range[workBook.Names.Item(c.FieldName).NameLocal].Select();
+                                }
+                                catch
+                                {
+                                    continue;
+                                }
+                                continue;
                             }
-                            catch { }
-                        }
+                            // Fields with no matching workbook name throw here, and the empty catch
+                            // below skips them silently.
+                            excel.Range[workBook.Names.Item(c.FieldName).NameLocal].Select();
 
-                        // Names starting with TGEDKAR receive the extra barcode text, with its
-                        // line breaks normalised.
-                        if (namestring.StartsWith("TGEDKAR", StringComparison.Ordinal))
-                        {
-                            excel.Range[excel.Names.Item(namestring).NameLocal].Select();
-                            excel.ActiveCell.FormulaR1C1 = convert_excel(docdata.barcode_zusatz);
+
+                            excel.ActiveCell.FormulaR1C1 = convert_excel(c.Value);
 
                         }
-
+                        catch
+                        { }
                     }
+
+                    i += 1;
+                }
+
+                if (docdata.Barcode)
+                {
+                    // This requires dokumentid to have at least 22 characters. Characters 7–22 are the
+                    // part that gets encoded.
+                    string barcode = Bar25I(dokumentid.Substring(6, 16));
+                    foreach (Worksheet worksheet in workBook.Sheets)
+                    {
+                        worksheet.Activate();
+                        int j = 0;
+                        // Interop collections are 1-based, so the index runs from 1 to Count.
+                        for (j = 1; j <= workBook.Names.Count; j++)
+                        {
+                            string namestring = workBook.Names.Item(j).NameLocal;
+                            // Names starting with TGEDKBC receive the barcode text and the barcode
+                            // font. If the font cannot be set, the text is kept.
+                            if (namestring.StartsWith("TGEDKBC", StringComparison.Ordinal))
+                            {
+                                try
+                                {
+                                    excel.Range[excel.Names.Item(namestring).NameLocal].Select();
+                                }
+                                catch
+                                {
+                                    // Only a cell on the active sheet can be selected. Names
+                                    // on the other sheets are written in their own sheet's pass.
+                                    continue;
+                                }
+                                excel.ActiveCell.FormulaR1C1 = barcode;
+                                try
+                                {
+                                    excel.Selection.Characters.Font.Name = docdata.barcode_font;
+                                }
+                                catch { }
+                            }
+
+                            // Names starting with TGEDKAR receive the extra barcode text, with its
+                            // line breaks normalised.
+                            if (namestring.StartsWith("TGEDKAR", StringComparison.Ordinal))
+                            {
+                                try
+                                {
+                                    excel.Range[excel.Names.Item(namestring).NameLocal].Select();
+                                }
+                                catch
+                                {
+                                    continue;
+                                }
+                                excel.ActiveCell.FormulaR1C1 = convert_excel(docdata.barcode_zusatz);
+
+                            }
+
+                        }
+                    }
+
+
+
+
+
+
                 }
 
 
+                // The workbook is saved and closed before the file is read, so the Base64 result
+                // contains the filled values.
+                workBook.Save();
 
-
-
-
+                workBook.Close();
+                workBook = null;
             }
-
-
-            // The workbook is saved and closed before the file is read, so the Base64 result
-            // contains the filled values.
-            workBook.Save();
-
-            workBook.Close();
-            workBook = null;
+            catch
+            {
+                // A failed generation ends Excel without saving, so no hidden instance is left behind.
+                workBook?.Close(false);
+                excel?.Quit();
+                throw;
+            }
             string erg = fh.Base64FromFile(tempdokument);
 
             // With no connection string, the finished file is reopened visibly for the user.

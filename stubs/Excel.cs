@@ -71,13 +71,16 @@ namespace Microsoft.Office.Interop.Excel
             using (var file = File.OpenRead(FullName))
                 file.CopyTo(stream);
             Package = SpreadsheetDocument.Open(stream, true);
+            ActiveSheet = Package.WorkbookPart.Workbook.Sheets.Elements<S.Sheet>().First().Name;
         }
+
+        internal string ActiveSheet;
 
         public string FullName { get; }
 
         public Names Names => new Names(Package.WorkbookPart.Workbook.DefinedNames?.Elements<S.DefinedName>().ToList() ?? new List<S.DefinedName>());
 
-        public Worksheet[] Sheets => Package.WorkbookPart.Workbook.Sheets.Elements<S.Sheet>().Select(s => new Worksheet()).ToArray();
+        public Worksheet[] Sheets => Package.WorkbookPart.Workbook.Sheets.Elements<S.Sheet>().Select(s => new Worksheet(this, s.Name)).ToArray();
 
         public void Save()
         {
@@ -88,7 +91,8 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        public void Close()
+        // What is not saved is dropped.
+        public void Close(object SaveChanges = null)
         {
             application.Workbooks.Items.Remove(this);
             Package.Dispose();
@@ -103,7 +107,12 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Worksheet
     {
-        public void Activate() { }
+        readonly Workbook workbook;
+        readonly string name;
+
+        internal Worksheet(Workbook workbook, string name) { this.workbook = workbook; this.name = name; }
+
+        public void Activate() => workbook.ActiveSheet = name;
     }
 
     public class Names
@@ -166,7 +175,13 @@ namespace Microsoft.Office.Interop.Excel
 
         public Characters Characters { get; } = new Characters();
 
-        public void Select() => application.ActiveCell = application.Selection = this;
+        // As in Excel, only a cell on the active sheet can be selected.
+        public void Select()
+        {
+            if (sheet != workbook.ActiveSheet)
+                throw new InvalidOperationException("Select method of Range class failed");
+            application.ActiveCell = application.Selection = this;
+        }
 
         // The value goes into the cell as text.
         public object FormulaR1C1

@@ -23,12 +23,13 @@ public class ExcelTests
         return result;
     }
 
-    // The text of column B's cells, rows 1 to 5.
-    static string[] ColumnB(string base64)
+    // The text of column B's cells of the sheet, rows 1 to 5.
+    static string[] ColumnB(string base64, string sheet = "Tabelle1")
     {
         using (var workbook = SpreadsheetDocument.Open(new MemoryStream(Convert.FromBase64String(base64)), false))
         {
-            var cells = workbook.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<S.Cell>();
+            var part = workbook.WorkbookPart.GetPartById(workbook.WorkbookPart.Workbook.Descendants<S.Sheet>().Single(s => s.Name == sheet).Id);
+            var cells = ((WorksheetPart)part).Worksheet.Descendants<S.Cell>();
             return Enumerable.Range(1, 5).Select(row => cells.FirstOrDefault(c => c.CellReference == "B" + row)?.InnerText).ToArray();
         }
     }
@@ -41,7 +42,17 @@ public class ExcelTests
 
         string barcode = new clsExcelEdit("", "", "").Bar25I("0123456789012345");
         Assert.Equal(new[] { "Muster\nZweite", "Weg 1", null, barcode, "Z\n1" }, ColumnB(result));
+        Assert.Equal("Z\n1", ColumnB(result, "Tabelle2")[0]);
         Assert.Equal("Excel: " + tempdir + Id + ".xlsx opened" + NL + "Excel: quit" + NL, output);
+    }
+
+    [Fact]
+    public void Generate_Excel_quits_Excel_when_the_template_is_no_workbook()
+    {
+        var data = new clsDocData { Dokumentid = Id };
+        var dok = new clsdok();
+        string output = Files.Output(() => Assert.ThrowsAny<Exception>(() => new clsExcelEdit("", "", "").Generate_Excel_in_Office(ref data, ref dok, Files.Base64("7.png"), Files.Db, Files.TempDir(), Id, "Excel", "xlsx", 0, 0)));
+        Assert.Equal("Excel: quit" + NL, output);
     }
 
     [Fact]
