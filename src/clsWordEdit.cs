@@ -165,12 +165,13 @@ namespace OnDocOffice
                     }
                     catch (Exception ex)
                     {
+                        Logging.Logging.Debug("MakroError ", "run_macros", ex.Message);
                         string x = ex.Message;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    Logging.Logging.Error("DokumentSchuetzen: " + ex.Message, "run_macros", dokumentid);
                 }
             }
             return;
@@ -220,6 +221,7 @@ namespace OnDocOffice
 
 
             }
+            word.Close();
             return;
         }
 
@@ -749,8 +751,8 @@ namespace OnDocOffice
                                     {
                                         MemoryStream memory_stream = new MemoryStream(Helper.EncodeExtensions.DecodeBase642ByteArray(ur));
                                         System.Drawing.Image image = System.Drawing.Image.FromStream(memory_stream);
-                                        memory_stream.Dispose();
                                         para.AppendPicture(image);
+                                        memory_stream.Dispose();
 
 
 
@@ -908,50 +910,62 @@ namespace OnDocOffice
 
                     Start_Application();
 
-                    word.Documents.Open(filename);
                     string file_UL = "";
                     string file_UR = "";
-                    // "-1" means no signature on that side. The file path then stays "", and no
-                    // file is written or deleted.
-                    if (unterschriftlinks != "-1")
+                    try
                     {
-                        unterschriftlinks = JsonConvert.DeserializeObject<string>(get_unterschrift(unterschriftlinks));
-                        clsFileHelper fh2 = new clsFileHelper();
-                        file_UL = tempdir + dokumentid + "UL.png";
-                        fh2.SaveBase64ToFile(unterschriftlinks, file_UL);
-                    }
+                        try
+                        {
+                            word.Documents.Open(filename);
+                            // "-1" means no signature on that side. The file path then stays "", and no
+                            // file is written or deleted.
+                            if (unterschriftlinks != "-1")
+                            {
+                                unterschriftlinks = JsonConvert.DeserializeObject<string>(get_unterschrift(unterschriftlinks));
+                                clsFileHelper fh2 = new clsFileHelper();
+                                file_UL = tempdir + dokumentid + "UL.png";
+                                fh2.SaveBase64ToFile(unterschriftlinks, file_UL);
+                            }
 
-                    if (unterschriftrechts != "-1")
+                            if (unterschriftrechts != "-1")
+                            {
+                                unterschriftrechts = JsonConvert.DeserializeObject<string>(get_unterschrift(unterschriftrechts));
+
+                                clsFileHelper fh2 = new clsFileHelper();
+                                file_UR = tempdir + dokumentid + "UR.png";
+                                fh2.SaveBase64ToFile(unterschriftrechts, file_UR);
+                            }
+
+
+
+                            word_signature ws = new word_signature();
+                            ws.sign_doc(ref word, file_UL, file_UR, dokumentid);
+
+                            // The document is saved before being stored, because Save_To_DB reads the file
+                            // from disk.
+                            word.ActiveDocument.Save();
+
+                            word.ActiveDocument.Close(Type.Missing, Type.Missing, Type.Missing);
+                        }
+                        finally
+                        {
+                            // Word is ended and the signature pictures are deleted also when a step fails.
+                            if (System.IO.File.Exists(file_UL))
+                            {
+                                System.IO.File.Delete(tempdir + dokumentid + "UL.png");
+                            }
+                            if (System.IO.File.Exists(file_UR))
+                            {
+                                System.IO.File.Delete(tempdir + dokumentid + "UR.png");
+                            }
+                            word.Quit(false, Type.Missing, Type.Missing);
+                        }
+                        db.Save_To_DB(dokumentid, filename, "", 0);
+                    }
+                    finally
                     {
-                        unterschriftrechts = JsonConvert.DeserializeObject<string>(get_unterschrift(unterschriftrechts));
-
-                        clsFileHelper fh2 = new clsFileHelper();
-                        file_UR = tempdir + dokumentid + "UR.png";
-                        fh2.SaveBase64ToFile(unterschriftrechts, file_UR);
+                        File.Delete(filename);
                     }
-
-
-
-                    word_signature ws = new word_signature();
-                    ws.sign_doc(ref word, file_UL, file_UR, dokumentid);
-                    if (System.IO.File.Exists(file_UL))
-                    {
-                        System.IO.File.Delete(tempdir + dokumentid + "UL.png");
-                    }
-                    if (System.IO.File.Exists(file_UR))
-                    {
-                        System.IO.File.Delete(tempdir + dokumentid + "UR.png");
-                    }
-
-                    // The document is saved before being stored, because Save_To_DB reads the file
-                    // from disk.
-                    word.ActiveDocument.Save();
-
-                    word.ActiveDocument.Close(Type.Missing, Type.Missing, Type.Missing);
-                    word.Quit(false, Type.Missing, Type.Missing);
-                    db.Save_To_DB(dokumentid, filename, "", 0);
-
-                    File.Delete(filename);
                     return true;
                 // File types other than Word are left untouched but still reported as success.
                 default:

@@ -65,6 +65,8 @@ public class WordDriveTests
         Assert.True(edit.insert_signature(word, "7", "8", tempdir));
         Assert.True(edit.insert_signature(right, "-1", "8", tempdir));
         Assert.True(edit.insert_signature(excel, "7", "8", tempdir));
+        string failed = Files.Output(() => Assert.ThrowsAny<Exception>(() => edit.insert_signature(word, "7", "99", tempdir)));
+        Assert.EndsWith("Word: quit" + NL, failed);
 
         var signed = Files.Paragraphs(new MemoryStream(Convert.FromBase64String((string)Files.Sql("select inhalt from dokument where dokumentid = @p0", word))));
         Assert.Equal((1, 1), (signed[4].Pictures, signed[5].Pictures));
