@@ -914,56 +914,52 @@ namespace OnDocOffice
                     string file_UR = "";
                     try
                     {
-                        try
+                        word.Documents.Open(filename);
+                        // "-1" means no signature on that side. The file path then stays "", and no
+                        // file is written or deleted.
+                        if (unterschriftlinks != "-1")
                         {
-                            word.Documents.Open(filename);
-                            // "-1" means no signature on that side. The file path then stays "", and no
-                            // file is written or deleted.
-                            if (unterschriftlinks != "-1")
-                            {
-                                unterschriftlinks = JsonConvert.DeserializeObject<string>(get_unterschrift(unterschriftlinks));
-                                clsFileHelper fh2 = new clsFileHelper();
-                                file_UL = tempdir + dokumentid + "UL.png";
-                                fh2.SaveBase64ToFile(unterschriftlinks, file_UL);
-                            }
-
-                            if (unterschriftrechts != "-1")
-                            {
-                                unterschriftrechts = JsonConvert.DeserializeObject<string>(get_unterschrift(unterschriftrechts));
-
-                                clsFileHelper fh2 = new clsFileHelper();
-                                file_UR = tempdir + dokumentid + "UR.png";
-                                fh2.SaveBase64ToFile(unterschriftrechts, file_UR);
-                            }
-
-
-
-                            word_signature ws = new word_signature();
-                            ws.sign_doc(ref word, file_UL, file_UR, dokumentid);
-
-                            // The document is saved before being stored, because Save_To_DB reads the file
-                            // from disk.
-                            word.ActiveDocument.Save();
-
-                            word.ActiveDocument.Close(Type.Missing, Type.Missing, Type.Missing);
+                            unterschriftlinks = JsonConvert.DeserializeObject<string>(get_unterschrift(unterschriftlinks));
+                            clsFileHelper fh2 = new clsFileHelper();
+                            file_UL = tempdir + dokumentid + "UL.png";
+                            fh2.SaveBase64ToFile(unterschriftlinks, file_UL);
                         }
-                        finally
+
+                        if (unterschriftrechts != "-1")
                         {
-                            // Word is ended and the signature pictures are deleted also when a step fails.
-                            if (System.IO.File.Exists(file_UL))
-                            {
-                                System.IO.File.Delete(tempdir + dokumentid + "UL.png");
-                            }
-                            if (System.IO.File.Exists(file_UR))
-                            {
-                                System.IO.File.Delete(tempdir + dokumentid + "UR.png");
-                            }
-                            word.Quit(false, Type.Missing, Type.Missing);
+                            unterschriftrechts = JsonConvert.DeserializeObject<string>(get_unterschrift(unterschriftrechts));
+
+                            clsFileHelper fh2 = new clsFileHelper();
+                            file_UR = tempdir + dokumentid + "UR.png";
+                            fh2.SaveBase64ToFile(unterschriftrechts, file_UR);
                         }
+
+
+
+                        word_signature ws = new word_signature();
+                        ws.sign_doc(ref word, file_UL, file_UR, dokumentid);
+
+                        // The document is saved before being stored, because Save_To_DB reads the file
+                        // from disk.
+                        word.ActiveDocument.Save();
+
+                        word.ActiveDocument.Close(Type.Missing, Type.Missing, Type.Missing);
+
                         db.Save_To_DB(dokumentid, filename, "", 0);
                     }
                     finally
                     {
+                        // Word is ended and the signature pictures and the temp file are deleted also when a
+                        // step fails.
+                        if (System.IO.File.Exists(file_UL))
+                        {
+                            System.IO.File.Delete(tempdir + dokumentid + "UL.png");
+                        }
+                        if (System.IO.File.Exists(file_UR))
+                        {
+                            System.IO.File.Delete(tempdir + dokumentid + "UR.png");
+                        }
+                        word.Quit(false, Type.Missing, Type.Missing);
                         File.Delete(filename);
                     }
                     return true;
