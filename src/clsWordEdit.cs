@@ -196,15 +196,15 @@ namespace OnDocOffice
             }
         }
 
-        void get_bookmakrs(string file, ref clsDocData ddata)
+        void get_bookmarks(string file, ref clsDocData ddata)
         {
-            WordDocument word;
+            WordDocument document;
 
             // The document is passed in as base64 and parsed from memory. The used flag records
             // whether each value's begin bookmark exists, with 1 for found and 0 otherwise.
-            word = new WordDocument(new MemoryStream(Helper.EncodeExtensions.DecodeBase642ByteArray(file)), Syncfusion.DocIO.FormatType.Automatic);
+            document = new WordDocument(new MemoryStream(Helper.EncodeExtensions.DecodeBase642ByteArray(file)), Syncfusion.DocIO.FormatType.Automatic);
 
-            BookmarkCollection bookmarks = word.Bookmarks;
+            BookmarkCollection bookmarks = document.Bookmarks;
 
             foreach (clsDocValue dv in ddata.DocValues)
             {
@@ -221,26 +221,26 @@ namespace OnDocOffice
 
 
             }
-            word.Close();
+            document.Close();
             return;
         }
 
         string set_cmode(string file)
         {
-            WordDocument word;
+            WordDocument document;
 
-            word = new WordDocument(new MemoryStream(Helper.EncodeExtensions.DecodeBase642ByteArray(file)), Syncfusion.DocIO.FormatType.Automatic);
-            var mode = word.Settings.CompatibilityMode;
-            var read = word.ActualFormatType.ToString();
+            document = new WordDocument(new MemoryStream(Helper.EncodeExtensions.DecodeBase642ByteArray(file)), Syncfusion.DocIO.FormatType.Automatic);
+            var mode = document.Settings.CompatibilityMode;
+            var read = document.ActualFormatType.ToString();
             // The detected format is kept so the document is saved back in the same format it was
             // loaded in.
-            var formType = word.ActualFormatType;
-            Word_Compatibility_Mode(ref word);
+            var formType = document.ActualFormatType;
+            Word_Compatibility_Mode(ref document);
 
             MemoryStream memoryStream = new MemoryStream();
-            word.Save(memoryStream, formType);
-            word.Close();
-            word.Dispose();
+            document.Save(memoryStream, formType);
+            document.Close();
+            document.Dispose();
 
             return Convert.ToBase64String(memoryStream.ToArray());
         }
@@ -528,9 +528,9 @@ namespace OnDocOffice
         {
             // MaNr is appended unencoded. On any exception or a non-OK status the result is "",
             // which JsonConvert then deserializes to null for callers.
-            string result = resturi + "API/GetUnterschriftAsBase64ByMitarbeiternr?MaNr=" + input;
+            string url = resturi + "API/GetUnterschriftAsBase64ByMitarbeiternr?MaNr=" + input;
 
-            var httpWebRequest = WebRequest.Create(result) as HttpWebRequest;
+            var httpWebRequest = WebRequest.Create(url) as HttpWebRequest;
             httpWebRequest.Method = "GET";
             httpWebRequest.Headers["Authorization"] = "Bearer " + apikey;
 
@@ -542,7 +542,7 @@ namespace OnDocOffice
                         return new StreamReader(response.GetResponseStream()).ReadToEnd();
                     else
                     {
-                        Logging.Logging.Error(result + ": " + response.StatusCode + " / " + response.StatusDescription, "Clinet - DokList GetDocument", "");
+                        Logging.Logging.Error(url + ": " + response.StatusCode + " / " + response.StatusDescription, "Clinet - DokList GetDocument", "");
                         return "";
                     }
 
@@ -593,10 +593,10 @@ namespace OnDocOffice
 
             startPosition = ((EntityCollection)endOwnerParagraph.Items).IndexOf((IEntity)endBookmark.BookmarkStart);
 
-            BookmarkEnd newBookMarkEnd = new BookmarkEnd((IWordDocument)document, tempBookmarkName);
+            BookmarkEnd newBookmarkEnd = new BookmarkEnd((IWordDocument)document, tempBookmarkName);
             // The temporary end is inserted at bookmark2's start index, so it lands just before
             // bookmark2. Only the text between the two bookmarks gets replaced.
-            endOwnerParagraph.ChildEntities.Insert(startPosition, (IEntity)newBookMarkEnd);
+            endOwnerParagraph.ChildEntities.Insert(startPosition, (IEntity)newBookmarkEnd);
 
 
             // von den aktuellen bookmarks zum neuerstellten bookmark:
@@ -623,10 +623,10 @@ namespace OnDocOffice
             {
             }
 
-            WordDocument word;
-            word = new WordDocument();
-            word.Open(filename, Syncfusion.DocIO.FormatType.Automatic);
-            Word_Compatibility_Mode(ref word);
+            WordDocument document;
+            document = new WordDocument();
+            document.Open(filename, Syncfusion.DocIO.FormatType.Automatic);
+            Word_Compatibility_Mode(ref document);
 
             foreach (clsDocValue dv in docdata.DocValues)
             {
@@ -677,7 +677,7 @@ namespace OnDocOffice
                     try
                     {
 
-                        bnavigator = new BookmarksNavigator(word);
+                        bnavigator = new BookmarksNavigator(document);
 
 
                         WParagraph para;
@@ -709,7 +709,7 @@ namespace OnDocOffice
 
                                 }
                                 bnavigator.MoveToBookmark(dv.TMBeginn.ToString());
-                                para = new WParagraph(word);
+                                para = new WParagraph(document);
                                 para.AppendBreak(BreakType.LineBreak);
 
                                 if (dv.TMBeginn.ToString().Contains("VornameNameLinks"))
@@ -792,7 +792,7 @@ namespace OnDocOffice
                         {
                             // Bookmarks not present in this template are skipped silently instead
                             // of throwing.
-                            if (word.Bookmarks.FindByName(dv.TMBeginn.ToString()) != null)
+                            if (document.Bookmarks.FindByName(dv.TMBeginn.ToString()) != null)
                             {
                                 bnavigator.MoveToBookmark(dv.TMBeginn.ToString(), true, false);
                                 bnavigator.ReplaceBookmarkContent(dv.Value.ToString(), true);
@@ -814,7 +814,7 @@ namespace OnDocOffice
 
                     try
                     {
-                        ReplaceBookmarkContent(ref word, dv.TMBeginn.ToString(), dv.TMEnd.ToString(), dv.Value.ToString());
+                        ReplaceBookmarkContent(ref document, dv.TMBeginn.ToString(), dv.TMEnd.ToString(), dv.Value.ToString());
                     }
 
 
@@ -829,11 +829,11 @@ namespace OnDocOffice
                     // The form-field search below still runs for them too.
                     if (dv.FieldName.ToString().StartsWith("$$"))
                     {
-                        Replace_Text(ref word, dv.FieldName.ToString(), dv.Value.ToString());
+                        Replace_Text(ref document, dv.FieldName.ToString(), dv.Value.ToString());
                     }
                     try
                     {
-                        foreach (WSection section in word.Sections)
+                        foreach (WSection section in document.Sections)
                         {
                             foreach (WTextBody tBody in section.ChildEntities)
                             {
@@ -859,9 +859,9 @@ namespace OnDocOffice
 
 
             // The document is saved over the same path it was read from.
-            word.Save(filename);
-            word.Dispose();
-            word = null;
+            document.Save(filename);
+            document.Dispose();
+            document = null;
 
 
 
