@@ -275,14 +275,14 @@ namespace OnDocOffice
 
             Logging.Logging.Debug("Kopfzeile", "OnDoc", dokumentid);
 
-            object unit = (object)Word.WdUnits.wdStory;
+            object unit = Word.WdUnits.wdStory;
             object extended = Type.Missing;
 
             word.Selection.HomeKey(ref unit, ref extended);
 
             // Word cannot enter header view while the window is split, so the second pane is
             // closed first.
-            if ((int)word.ActiveWindow.View.SplitSpecial != 0)
+            if (word.ActiveWindow.View.SplitSpecial != 0)
                 word.ActiveWindow.Panes[2].Close();
 
             // Headers can only be reached in print layout, so normal and outline views are
@@ -309,7 +309,7 @@ namespace OnDocOffice
 
         void HeaderFooterAnzeigen()
         {
-            if ((int)word.ActiveWindow.View.SplitSpecial != 0)
+            if (word.ActiveWindow.View.SplitSpecial != 0)
                 word.ActiveWindow.Panes[2].Close();
 
             if (word.ActiveWindow.ActivePane.View.Type == Word.WdViewType.wdNormalView || word.ActiveWindow.ActivePane.View.Type == Word.WdViewType.wdOutlineView)
@@ -427,13 +427,13 @@ namespace OnDocOffice
             int destHeight = (int)(sourceHeight * nPercent);
 
             System.Drawing.Bitmap b = new System.Drawing.Bitmap(destWidth, destHeight);
-            System.Drawing.Graphics g = System.Drawing.Graphics.FromImage((System.Drawing.Image)b);
+            System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b);
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 
             g.DrawImage(imgToResize, 0, 0, destWidth, destHeight);
             g.Dispose();
 
-            return (System.Drawing.Image)b;
+            return b;
         }
 
 
@@ -579,28 +579,28 @@ namespace OnDocOffice
             // throws here. Fill_Bookmarks_from_Word catches that and skips the value.
             WParagraph startOwnerParagraph = startBookmark.BookmarkEnd.OwnerParagraph;
             //get the bookmarkEnd position in the start paragraph
-            int startPosition = ((EntityCollection)startOwnerParagraph.Items).IndexOf((IEntity)startBookmark.BookmarkEnd);
+            int startPosition = startOwnerParagraph.Items.IndexOf(startBookmark.BookmarkEnd);
 
             // erzeuge ein BookMarkStart-Element für ein zu erstellendes BookMark mit namen "tempBookMark"
-            BookmarkStart newBookmarkStart = new BookmarkStart((IWordDocument)document, tempBookmarkName);
+            BookmarkStart newBookmarkStart = new BookmarkStart(document, tempBookmarkName);
 
             // setze direkt hinter dieses eben geladenen bookmarkStart-Element (die bookmarkEnd instanz im owner-paragraph) den bookmarkStart der eben erstellten BookMarkStart-Instanz
-            startOwnerParagraph.ChildEntities.Insert(startPosition + 1, (IEntity)newBookmarkStart);
+            startOwnerParagraph.ChildEntities.Insert(startPosition + 1, newBookmarkStart);
 
             // usw:
             Bookmark endBookmark = document.Bookmarks.FindByName(bookmark2);
             WParagraph endOwnerParagraph = endBookmark.BookmarkStart.OwnerParagraph;
 
-            startPosition = ((EntityCollection)endOwnerParagraph.Items).IndexOf((IEntity)endBookmark.BookmarkStart);
+            startPosition = endOwnerParagraph.Items.IndexOf(endBookmark.BookmarkStart);
 
-            BookmarkEnd newBookmarkEnd = new BookmarkEnd((IWordDocument)document, tempBookmarkName);
+            BookmarkEnd newBookmarkEnd = new BookmarkEnd(document, tempBookmarkName);
             // The temporary end is inserted at bookmark2's start index, so it lands just before
             // bookmark2. Only the text between the two bookmarks gets replaced.
-            endOwnerParagraph.ChildEntities.Insert(startPosition, (IEntity)newBookmarkEnd);
+            endOwnerParagraph.ChildEntities.Insert(startPosition, newBookmarkEnd);
 
 
             // von den aktuellen bookmarks zum neuerstellten bookmark:
-            BookmarksNavigator bookmarksNavigator = new BookmarksNavigator((IWordDocument)document);
+            BookmarksNavigator bookmarksNavigator = new BookmarksNavigator(document);
             bookmarksNavigator.MoveToBookmark(tempBookmarkName);
 
             // dort bookmarkContent ersetzen:
