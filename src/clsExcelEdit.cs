@@ -175,11 +175,10 @@ namespace OnDocOffice
             {
                 return erg;
             }
-            string suchstring = erg;
 
             // Each "\r" or "\r\n" is collapsed to a single "\n". A cell therefore only ever
             // receives line-feed breaks.
-            int index = suchstring.IndexOf('\r');
+            int index = erg.IndexOf('\r');
 
             while (index >= 0)
             {
@@ -189,8 +188,7 @@ namespace OnDocOffice
                 erg = erg.Substring(0, index) + '\n' + erg.Substring(index + 1);
                 if (index + 1 < erg.Length && erg[index + 1] == '\n')
                 { erg = erg.Substring(0, index + 1) + erg.Substring(index + 2); }
-                suchstring = erg;
-                index = suchstring.IndexOf('\r');
+                index = erg.IndexOf('\r');
 
             }
 
@@ -207,7 +205,6 @@ namespace OnDocOffice
             // The temp path is built by plain concatenation, so tempdir must already end with a
             // separator.
             string tempdokument = tempdir + dokumentid + "." + extension;
-            int i = 0;
 
             clsFileHelper fh = new clsFileHelper();
 
@@ -257,8 +254,6 @@ namespace OnDocOffice
                         catch
                         { }
                     }
-
-                    i += 1;
                 }
 
                 if (docdata.Barcode)

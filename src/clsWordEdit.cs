@@ -94,7 +94,6 @@ namespace OnDocOffice
                     catch (Exception ex)
                     {
                         Logging.Logging.Debug("MakroError ", "Edit_Document", ex.Message);
-                        string x = ex.Message;
                     }
                 }
             }
@@ -166,7 +165,6 @@ namespace OnDocOffice
                     catch (Exception ex)
                     {
                         Logging.Logging.Debug("MakroError ", "run_macros", ex.Message);
-                        string x = ex.Message;
                     }
                 }
                 catch (Exception ex)
@@ -230,8 +228,6 @@ namespace OnDocOffice
             WordDocument document;
 
             document = new WordDocument(new MemoryStream(Helper.EncodeExtensions.DecodeBase642ByteArray(file)), Syncfusion.DocIO.FormatType.Automatic);
-            var mode = document.Settings.CompatibilityMode;
-            var read = document.ActualFormatType.ToString();
             // The detected format is kept so the document is saved back in the same format it was
             // loaded in.
             var formType = document.ActualFormatType;
@@ -399,9 +395,8 @@ namespace OnDocOffice
                         break;
                 }
             }
-            catch (Exception e)
+            catch
             {
-                string aa = e.Message;
             }
         }
 
@@ -548,7 +543,7 @@ namespace OnDocOffice
 
                 }
             }
-            catch (Exception ex)
+            catch
             {
                 return "";
             }
@@ -881,12 +876,11 @@ namespace OnDocOffice
 
 
 
-            // Only the first template row is used. The application type from the first row of dt2
+            // Only the first template row is used. The file type from the first row of dt2
             // decides whether the document is signed at all.
             dt2 = db.Get_ApplicationType_from_Vorlage(Convert.ToInt32(dt.Rows[0]["nr"].ToString()));
 
             filetype = dt2.Rows[0][0].ToString();
-            dt2.Rows[0][1].ToString();
 
             string filt = filetype.ToUpper();
 
@@ -920,18 +914,16 @@ namespace OnDocOffice
                         if (unterschriftlinks != "-1")
                         {
                             unterschriftlinks = JsonConvert.DeserializeObject<string>(get_unterschrift(unterschriftlinks));
-                            clsFileHelper fh2 = new clsFileHelper();
                             file_UL = tempdir + dokumentid + "UL.png";
-                            fh2.SaveBase64ToFile(unterschriftlinks, file_UL);
+                            fh.SaveBase64ToFile(unterschriftlinks, file_UL);
                         }
 
                         if (unterschriftrechts != "-1")
                         {
                             unterschriftrechts = JsonConvert.DeserializeObject<string>(get_unterschrift(unterschriftrechts));
 
-                            clsFileHelper fh2 = new clsFileHelper();
                             file_UR = tempdir + dokumentid + "UR.png";
-                            fh2.SaveBase64ToFile(unterschriftrechts, file_UR);
+                            fh.SaveBase64ToFile(unterschriftrechts, file_UR);
                         }
 
 
